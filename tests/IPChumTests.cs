@@ -137,8 +137,9 @@ namespace IPChum
             Assert.Equal("c,a,b", Sorted("ResponseTime", "desc", a, b, c));
             Assert.Equal("a,b,c", Sorted("Name", "asc", c, a, b));
             Assert.Equal("c,b,a", Sorted("Name", "desc", a, c, b));
-            Assert.Equal("b", Sorted("EliteProxies", "asc", a, c, b).Split(',')[0]);
-            Assert.Equal("b", Sorted("EliteProxies", "desc", b, a, c).Split(',')[2]);
+            MyComparer eliteFirst = new MyComparer("EliteProxies", "asc"), eliteLast = new MyComparer("EliteProxies", "desc");
+            Assert.Equal(new[] { -1, 1, 0 }, new[] { eliteFirst.Compare(b, a), eliteFirst.Compare(a, b), eliteFirst.Compare(a, c) });
+            Assert.Equal(new[] { 1, -1, 0 }, new[] { eliteLast.Compare(b, a), eliteLast.Compare(a, b), eliteLast.Compare(b, b) });
         }
     }
 }
