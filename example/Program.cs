@@ -15,24 +15,21 @@ namespace IPChum
             if (cmd == "sort" && args.Length == 3)
             {
                 ArrayList entries = new ArrayList();
+                Hashtable lines = new Hashtable();
                 String line;
                 while ((line = Console.ReadLine()) != null)
                 {
                     Hashtable entry = new Hashtable();
                     foreach (String pair in line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
                     {
-                        int eq = pair.IndexOf('=');
-                        entry[eq < 0 ? pair : pair.Substring(0, eq)] = eq < 0 ? "" : pair.Substring(eq + 1);
+                        String[] nameValue = pair.Split(new char[] { '=' }, 2);
+                        entry[nameValue[0]] = nameValue.Length > 1 ? nameValue[1] : "";
                     }
                     if (entry.Count > 0) entries.Add(entry);
+                    lines[entry] = line;
                 }
                 entries.Sort(new MyComparer(args[1], args[2]));
-                foreach (Hashtable entry in entries)
-                {
-                    String text = "";
-                    foreach (DictionaryEntry pair in entry) text += pair.Key + "=" + pair.Value + " ";
-                    Console.WriteLine(text.TrimEnd());
-                }
+                foreach (Hashtable entry in entries) Console.WriteLine(lines[entry]);
                 return;
             }
 
