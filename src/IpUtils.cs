@@ -216,10 +216,10 @@ namespace IPChum
                 default:
                     break;
             }
-            // The subkey must already exist; this method never creates it.
+            // This method never creates the subkey; without it, Value is null.
             regKey = regKey.OpenSubKey(RegKey);
-            Value = regKey.GetValue(Name);
-            regKey.Close();
+            Value = regKey == null ? null : regKey.GetValue(Name);
+            regKey?.Close();
         }
         /// <summary>
         /// 设置注册表指定值

@@ -113,6 +113,13 @@ namespace IPChum
             _proxy.DisableProxy();
             Assert.Equal(0, _proxy.GetProxyStatus());
             Assert.Null(Get(IEKey + @"\Connections", "DefaultConnectionSettings"));
+
+            // Without the Connections key, too, only ProxyServer and ProxyEnable change.
+            Registry.CurrentUser.DeleteSubKey(IEKey + @"\Connections");
+            _proxy.EnableProxy("10.0.0.3:80");
+            Assert.Equal("10.0.0.3:80", _proxy.GetProxyName());
+            _proxy.DisableProxy();
+            Assert.Equal(0, _proxy.GetProxyStatus());
         }
 
         private static String Sorted(String key, String order, params Hashtable[] entries)
