@@ -218,7 +218,7 @@ namespace IPChum
             }
             // This method never creates the subkey; without it, Value is null.
             regKey = regKey.OpenSubKey(RegKey);
-            Value = regKey == null ? null : regKey.GetValue(Name);
+            Value = regKey?.GetValue(Name);
             regKey?.Close();
         }
         /// <summary>
