@@ -136,7 +136,6 @@ namespace IPChum
             }
 
             String sRealKey = "ProxyServer";
-            String sResult = String.Empty;
             Object resultObj = null;
             _regUtils.GetKeyValue(RegUtils.RegKeyType.CurrentUser, IERegKey, sRealKey, out resultObj);
 
